@@ -38,7 +38,12 @@ namespace HttpOverStream.NamedPipe
                 pipe = new NamedPipeServerStream(_pipeName, PipeDirection.InOut, _maxServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
             }
 
-            await pipe.WaitForConnectionAsync(_stopped.Token);
+            // Mono does not cancel the wait: the pipe is closed instead.
+            using (_stopped.Token.Register(pipe.Dispose))
+            {
+                await pipe.WaitForConnectionAsync(_stopped.Token);
+            }
+
             return pipe;
         }
 
