@@ -63,6 +63,12 @@ namespace Docker.Cli.Tests
         }
 
         [Fact]
+        public void StopWhileStartingStopsTheEngine()
+        {
+            Assert.Contains("Windows engine stopped", Run("Windows test-starting"));
+        }
+
+        [Fact]
         public void StopWithoutARunningDaemonLeavesTheEngine()
         {
             var output = Run("LinuxHyperV test-idle", "{\"status\":\"stopped\"}", "{\"status\":\"bogus\"}", "{}");

@@ -114,6 +114,7 @@ namespace Docker.Cli
             catch (Exception e)
             {
                 _logger.Error($"Failed to start: {e}");
+                throw;
             }
         }
 

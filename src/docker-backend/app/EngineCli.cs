@@ -71,12 +71,20 @@ namespace Docker.Cli
 
             this._state = EngineState.Starting;
             this._logger.Info($"Starting {this._engine.Type} engine");
-            this._engine.DoStartAsync(default).GetAwaiter().GetResult();
+            try
+            {
+                this._engine.DoStartAsync(default).GetAwaiter().GetResult();
+            }
+            catch
+            {
+                this._state = EngineState.Error;
+                throw;
+            }
         }
 
         public void Stop()
         {
-            if (this._state != EngineState.Running)
+            if (this._state != EngineState.Running && this._state != EngineState.Starting)
             {
                 // already stopped
                 return;
