@@ -86,7 +86,7 @@ namespace Docker.Cli.Tests
 
         private static IDisposable Start(EngineType type, string pipe)
         {
-            return BackendCliServer.Start(pipe, new DockerUsersGroup(), new HttpCliController(new BackendCliApiController(type)));
+            return BackendCliServer.Start(pipe, new DockerUsersGroup(), new HttpCliControllerActivator(new BackendCliApiController(type)));
         }
 
         private static Process Mono(string arguments)

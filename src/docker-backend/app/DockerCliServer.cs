@@ -70,12 +70,12 @@ namespace Docker.Cli
         }
     }
 
-    class HttpCliController : IHttpControllerActivator
+    class HttpCliControllerActivator : IHttpControllerActivator
     {
-        private static readonly ILogger _logger = new Logger(typeof(HttpCliController));
+        private static readonly ILogger _logger = new Logger(typeof(HttpCliControllerActivator));
         private readonly BackendCliApiController _dockerCliController;
 
-        public HttpCliController(BackendCliApiController dockerCliController)
+        public HttpCliControllerActivator(BackendCliApiController dockerCliController)
         {
             _dockerCliController = dockerCliController;
         }

@@ -15,7 +15,7 @@ namespace Docker.Cli
                 return 1;
             }
 
-            var activator = new HttpCliController(new BackendCliApiController(type));
+            var activator = new HttpCliControllerActivator(new BackendCliApiController(type));
             BackendCliServer.Start(args[1], new DockerUsersGroup(), activator);
 
             // enginecli/stop ends the process
