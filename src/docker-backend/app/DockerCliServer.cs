@@ -35,11 +35,11 @@ namespace Docker.Cli
 
             var security = new PipeSecurity();
 
-            var rule = new PipeAccessRule(dockerUsersGroup.Sid, PipeAccessRights.FullControl, AccessControlType.Allow);
-            security.AddAccessRule(rule);
+            var dockerUsersRule = new PipeAccessRule(dockerUsersGroup.Sid, PipeAccessRights.FullControl, AccessControlType.Allow);
+            security.AddAccessRule(dockerUsersRule);
 
-            var rule2 = new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow);
-            security.AddAccessRule(rule2);
+            var currentUserRule = new PipeAccessRule(WindowsIdentity.GetCurrent().User, PipeAccessRights.FullControl, AccessControlType.Allow);
+            security.AddAccessRule(currentUserRule);
 
             return CustomListenerHost
                 .Start(startup, new NamedPipeListener(pipeName, null, security));
