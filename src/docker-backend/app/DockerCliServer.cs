@@ -138,12 +138,11 @@ namespace Docker.Cli
         public void SetState(IPCStreamEvent e)
         {
             _logger.Info("received docker event: " + e.Status);
-            ApiServices.EngineStatus.EngineStateNotification s = new ApiServices.EngineStatus.EngineStateNotification
+            _engine.SetState(new ApiServices.EngineStatus.EngineStateNotification
             {
                 State = e.Status,
                 Mode = "linux",
-            };
-            _engine.SetState(s);
+            });
         }
 
         public struct IPCStreamEvent
